@@ -38,7 +38,7 @@ namespace Dalmemex
         /// <summary>Name des Event-Logs</summary>
         public static string EventLogName ;
         /// <summary>In Datei-Debug-Meldungen einschliessen</summary>
-        public static bool EnableMidelinKeys;
+        public static bool EnableProworkxKeys;
         /// <summary>Nur Fehler anzeigen</summary>
         public static bool DisplayOnlyErrorText;
         /// <summary>Datei verwenden</summary>
@@ -217,6 +217,7 @@ namespace Dalmemex
         /// <summary>
         /// Alle anstehenden Debug-Informationen loggen
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void myTick()
         {
             StreamWriter SW = null;
@@ -288,10 +289,8 @@ namespace Dalmemex
                         // do event log entry
                         try
                         {
-                            if ((EventLogName != null) && (EventLogName.Length > 0))
+                            if ((strHelp.Length > 0) && (EventLogName != null) && (EventLogName.Length > 0))
                             {
-                                // strHelp may be empty when DisplayOnlyErrorText filtered the
-                                // line, so an empty entry is still written to the event log.
                                 EventLog.WriteEntry(EventLogName, strHelp);
                             }
                         }
@@ -362,6 +361,7 @@ namespace Dalmemex
             if (_IrcDebug != null)
             {
                 _IrcDebug.Dispose();
+                _IrcDebug = null;
             }
             if (_MsgQ != null)
             {
