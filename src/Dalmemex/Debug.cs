@@ -126,7 +126,7 @@ namespace Dalmemex
         {
             // _Me must exist before the thread starts, since myTick2 only drains when _Me is not
             // null.
-            _MsgQ = new Queue();
+            _MsgQ = Queue.Synchronized(new Queue());
             _Me = new Debug();
 
             // let myTick end before the exit of the application

@@ -102,6 +102,7 @@ namespace Dalmemex.Tests
             Assert.Contains("plain line", all);
             Assert.Contains("second error", all);
             Assert.DoesNotContain("filtered line", all);
+            Directory.Delete(folder, true);
         }
 
         [Fact]
