@@ -475,9 +475,9 @@ namespace Dalmemex
             else
             {
                 UpdateDisplayHandler uDH = new UpdateDisplayHandler(UpdateDisplay);
-                // Re-enters this method on the control's UI thread; Invoke blocks the logging
-                // thread until the display has been updated.
-                c.Invoke(uDH, new object[]{c, strText});
+                // Re-enters this method on the control's UI thread; BeginInvoke does not block
+                // the logging thread, so Dispose on the UI thread can wait for its pass.
+                c.BeginInvoke(uDH, new object[]{c, strText});
             }
         }
         #endregion

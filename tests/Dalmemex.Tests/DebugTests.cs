@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Dalmemex;
 using Xunit;
@@ -139,6 +140,29 @@ namespace Dalmemex.Tests
 
             Assert.Equal(lines.Length, file.Length);
             Assert.EndsWith(" line 1999", file[1999]);
+        }
+
+        [Fact]
+        public void DisposeOnTheDisplaysThreadWhileTheWorkerUpdatesIt()
+        {
+            ListBox list = new ListBox();
+            Thread ui = new Thread(delegate ()
+            {
+                Form form = new Form();
+                form.Controls.Add(list);
+                form.Show();
+                Debug.SetUp(list, true);
+                Debug.AddText("from the worker");
+                Thread.Sleep(500);
+                Debug.Dispose();
+                Application.DoEvents();
+                form.Close();
+            });
+            ui.IsBackground = true;
+            ui.Start();
+
+            Assert.True(ui.Join(10000), "Dispose did not return");
+            Assert.EndsWith(" from the worker", (string)list.Items[0]);
         }
     }
 }
