@@ -57,6 +57,7 @@ namespace Dalmemex
             // ShowDialog blocks the calling thread until the user closes the error form, so the
             // error file is written afterwards.
             FF.ShowDialog();
+            FF.Dispose();
 
             // Log the error in a separate file only when not logging to file
             if (LogToFile == false)
@@ -191,9 +192,10 @@ namespace Dalmemex
                     }
                     else if (_Me != null)
                     {
-                        // When the queue already holds 20000 entries, this message is dropped and
-                        // the queue is drained on the calling thread instead of being enqueued.
+                        // When the queue already holds 20000 entries, it is drained on the
+                        // calling thread before this message is enqueued.
                         _Me.myTick();
+                        _MsgQ.Enqueue(DateTime.Now + " " + strText);
                     }
                 }
                 catch
@@ -248,12 +250,17 @@ namespace Dalmemex
                         }
                     }
                     // event log open
-                    if ((EventLogName != null) && (EventLogName.Length > 0) && !EventLog.SourceExists(EventLogName))
+                    try
                     {
-                        // Creating an event source needs sufficient rights; a failure here ends
-                        // the whole pass through the outer catch, leaving the queue undrained
-                        // until the next tick.
-                        EventLog.CreateEventSource(EventLogName, EventLogName);
+                        if ((EventLogName != null) && (EventLogName.Length > 0) && !EventLog.SourceExists(EventLogName))
+                        {
+                            // Checking or creating an event source needs sufficient rights; a
+                            // failure here leaves only the event log entries out.
+                            EventLog.CreateEventSource(EventLogName, EventLogName);
+                        }
+                    }
+                    catch
+                    {
                     }
 
                     // Drains the queue until it is empty, so messages enqueued while this pass
@@ -439,8 +446,7 @@ namespace Dalmemex
                     if (c.GetType() == typeof(ListBox))
                     {
                         L1 = (ListBox)c;
-                        // SuspendLayout is called here, but no matching ResumeLayout follows in
-                        // this method.
+                        // Resumed once the line is added below.
                         L1.SuspendLayout();
                     }
                     else if (c.GetType() == typeof(TextBox))
@@ -464,6 +470,7 @@ namespace Dalmemex
                     L1.Items.Add(strText);
                     // Selecting the last item scrolls the list so the newest line is visible.
                     L1.SelectedIndex = L1.Items.Count - 1;
+                    L1.ResumeLayout();
                 }
                 else if (T1 != null)
                 {

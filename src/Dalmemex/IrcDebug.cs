@@ -14,6 +14,8 @@ namespace Dalmemex
 		private StreamWriter _writer;
 		private string       _Channel;
 		private string		 _Server;
+		/// <summary>Lines are written from the caller, the ping and the reading thread</summary>
+		private object       _writeLock = new object();
         
 		
 		Thread _myThread;
@@ -44,7 +46,7 @@ namespace Dalmemex
 			bool fConnectMade = false;
 			int PingCount = 0;
 			// Blocks the constructor until the server accepts the registration, so the channel is
-			// joined and notices are sent only after that.
+			// joined and notices are sent only after that; a closed connection throws instead.
 			while (!fConnectMade)
 			{
 				while ((inputData = _reader.ReadLine()) != null)
@@ -55,8 +57,15 @@ namespace Dalmemex
 						// The reply code is the second space-separated field, after the server
 						// prefix.
 						inputs = inputData.Split(' ');
+						// A PING is answered with its own argument, else the server drops the
+						// connection.
+						if (inputs[0] == "PING")
+						{
+							_writer.WriteLine("PONG" + inputData.Substring(4));
+							_writer.Flush();
+						}
 						//If the nickname is invalid, try with a different one
-						if (inputs[1] == "433")
+						else if (inputs[1] == "433")
 						{
 							// Reply 433 means the nickname is taken; each retry appends the next
 							// number, so a taken "Bot" becomes "Bot0", then "Bot1".
@@ -71,6 +80,12 @@ namespace Dalmemex
 							break;
 						}
 					}
+				}
+				// ReadLine returns null once the server has closed the connection.
+				if (inputData == null)
+				{
+					Dispose();
+					throw new IOException("IRC server closed the connection");
 				}
 			}
 			//Join the IRC channel once the connection is made
@@ -92,8 +107,15 @@ namespace Dalmemex
 				string inputData;
 				while ((inputData = _reader.ReadLine()) != null)
 				{
-					//do nothing
 					string tmp = inputData;
+					if (tmp.StartsWith("PING"))
+					{
+						lock (_writeLock)
+						{
+							_writer.WriteLine("PONG" + tmp.Substring(4));
+							_writer.Flush();
+						}
+					}
 				}
 			}
 			catch
@@ -113,8 +135,11 @@ namespace Dalmemex
 			try
 			{
 				//Sends a correctly formatted NOTICE to the channel defined for the instantiation of this class.
-				_writer.WriteLine("NOTICE " + _Channel + " :" + strMessage);
-				_writer.Flush();
+				lock (_writeLock)
+				{
+					_writer.WriteLine("NOTICE " + _Channel + " :" + strMessage);
+					_writer.Flush();
+				}
 			}
 			catch (Exception e)
 			{
@@ -130,8 +155,11 @@ namespace Dalmemex
 			{
 				while (true)
 				{
-					_writer.WriteLine("PING : " + _Server);
-					_writer.Flush();
+					lock (_writeLock)
+					{
+						_writer.WriteLine("PING : " + _Server);
+						_writer.Flush();
+					}
 					// One ping every 15 seconds.
 					Thread.Sleep(15000);
 				}
@@ -142,6 +170,7 @@ namespace Dalmemex
 		}
 		public void Dispose()
 		{
+			Application.ApplicationExit -= new EventHandler(this.AppExit);
 			// Threads are stopped before the streams close, and each field is nulled so later
 			// calls from the finalizer or exit handler skip it.
 			if (_myThread != null)

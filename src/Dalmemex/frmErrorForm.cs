@@ -396,9 +396,7 @@ namespace Dalmemex
 					this.txtExceptionMessageValue.Text = m_TargetEx.Message;
 					this.txtExceptionSourceValue.Text = m_TargetEx.Source;
 					this.txtExceptionTargetMethodValue.Text = GetTargetMethodFormat(m_TargetEx);
-					// The flag is set only after all three fields are filled. If TargetSite is
-					// null, GetTargetMethodFormat throws, the flag stays false, and the fill runs
-					// again on the next visit.
+					// The flag is set only after all three fields are filled.
 					m_hasGeneralBeenCalled=true;
 				}
 				catch{}
@@ -407,6 +405,11 @@ namespace Dalmemex
 
 		private string GetTargetMethodFormat(System.Exception Ex)
 		{
+			// An exception that was never thrown has no target method.
+			if (Ex.TargetSite == null)
+			{
+				return string.Empty;
+			}
 			return "[" + Ex.TargetSite.DeclaringType.Assembly.GetName().Name + "]" + Ex.TargetSite.DeclaringType + "::" + Ex.TargetSite.Name + "()";
 		}
 
@@ -601,12 +604,13 @@ namespace Dalmemex
 
 				MessageBox.Show("Vielen Dank!");
 				// The dialog closes only after a successful send. On failure it stays open with
-				// the error shown.
+				// the error shown and the button enabled again.
 				Close();
 			}
 			catch(Exception ex)
 			{
 				MessageBox.Show("Fehler beim Senden: "+ex.Message);
+				butSend.Enabled = true;
 			}
 		}
 

@@ -107,6 +107,18 @@ namespace Dalmemex.Tests
         }
 
         [Fact]
+        public void FileGetsTheLinesWhenTheEventSourceCannotBeCreated()
+        {
+            string notAFolder = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + notAFolder);
+            Debug.EventLogName = "DalmemexTest";
+            string[] file = Log(null, "still logged");
+            File.Delete(notAFolder);
+
+            Assert.EndsWith(" still logged", file[0]);
+        }
+
+        [Fact]
         public void LogExceptionWritesPrefixMessageAndStackTrace()
         {
             Exception ex;
@@ -140,6 +152,31 @@ namespace Dalmemex.Tests
 
             Assert.Equal(lines.Length, file.Length);
             Assert.EndsWith(" line 1999", file[1999]);
+        }
+
+        [Fact]
+        public void LinesFromSeveralThreadsAllReachTheFile()
+        {
+            Debug.SetUp(null, true);
+            Thread[] threads = new Thread[4];
+            for (int t = 0; t < threads.Length; t++)
+            {
+                threads[t] = new Thread(delegate ()
+                {
+                    for (int i = 0; i < 5000; i++)
+                    {
+                        Debug.AddText("line " + i);
+                    }
+                });
+                threads[t].Start();
+            }
+            foreach (Thread thread in threads)
+            {
+                thread.Join();
+            }
+            Debug.Dispose();
+
+            Assert.Equal(20000, File.ReadAllLines(LogFile).Length);
         }
 
         [Fact]

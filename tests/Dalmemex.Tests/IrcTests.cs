@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -60,8 +61,13 @@ namespace Dalmemex.Tests
 
         string WaitFor(string part)
         {
+            return WaitFor(_reader, part);
+        }
+
+        static string WaitFor(StreamReader reader, string part)
+        {
             string line;
-            while ((line = _reader.ReadLine()) != null)
+            while ((line = reader.ReadLine()) != null)
             {
                 if (line.Contains(part))
                 {
@@ -81,6 +87,38 @@ namespace Dalmemex.Tests
             Debug.AddText("hello channel");
 
             Assert.Matches(@"^:dbgbot0!\S+ NOTICE #debug :\S+ \S+ hello channel$", WaitFor(" NOTICE "));
+        }
+
+        [Fact]
+        public void BotAnswersPingsAndFailsWhenTheServerCloses()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task setUp = Task.Run(() => Debug.SetUpIrc("127.0.0.1", port, "#debug", "bot"));
+            using (TcpClient bot = listener.AcceptTcpClient())
+            {
+                bot.ReceiveTimeout = 5000;
+                StreamReader reader = new StreamReader(bot.GetStream());
+                StreamWriter writer = new StreamWriter(bot.GetStream());
+                writer.Write("PING :during\r\n");
+                writer.Flush();
+                WaitFor(reader, "PONG :during");
+                writer.Write(":srv 001 bot :Welcome\r\n");
+                writer.Flush();
+                Assert.True(setUp.Wait(5000), "the bot did not register");
+                writer.Write("PING :after\r\n");
+                writer.Flush();
+                WaitFor(reader, "PONG :after");
+            }
+
+            Task closed = Task.Run(() => Debug.SetUpIrc("127.0.0.1", port, "#debug", "bot"));
+            using (TcpClient bot = listener.AcceptTcpClient())
+            {
+                WaitFor(new StreamReader(bot.GetStream()), "NICK bot");
+            }
+            listener.Stop();
+            Assert.IsType<IOException>(Assert.Throws<AggregateException>(() => closed.Wait(5000)).InnerException);
         }
     }
 }
