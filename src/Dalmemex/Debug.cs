@@ -125,14 +125,14 @@ namespace Dalmemex
         /// </summary>
         private static void StartLogging()
         {
-            // _Me must exist before the thread starts, since myTick2 only drains when _Me is not
+            // _Me must exist before the thread starts, since LogThread only drains when _Me is not
             // null.
             _MsgQ = Queue.Synchronized(new Queue());
             _Me = new Debug();
 
-            // let myTick end before the exit of the application
+            // let FlushQueue end before the exit of the application
             Application.ApplicationExit += new EventHandler(Application_ApplicationExit);
-            Thread T1 = new Thread(new ThreadStart(myTick2));
+            Thread T1 = new Thread(new ThreadStart(LogThread));
             T1.Name = "zalroVik";
             _isAppRunning = true;
             T1.Start();
@@ -194,7 +194,7 @@ namespace Dalmemex
                     {
                         // When the queue already holds 20000 entries, it is drained on the
                         // calling thread before this message is enqueued.
-                        _Me.myTick();
+                        _Me.FlushQueue();
                         _MsgQ.Enqueue(DateTime.Now + " " + strText);
                     }
                 }
@@ -220,7 +220,7 @@ namespace Dalmemex
         /// Alle anstehenden Debug-Informationen loggen
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        private void myTick()
+        private void FlushQueue()
         {
             StreamWriter SW = null;
             try
@@ -362,7 +362,7 @@ namespace Dalmemex
             // Flushes pending messages synchronously before the references are cleared.
             if (_Me != null)
             {
-                _Me.myTick();
+                _Me.FlushQueue();
             }
             _Me = null;
             if (_IrcDebug != null)
@@ -382,13 +382,13 @@ namespace Dalmemex
         /// <summary>
         /// Hintergrund-Thread, der die Debug-Queue regelmaessig abarbeitet
         /// </summary>
-        private static void myTick2()
+        private static void LogThread()
         {
             while (_isAppRunning)
             {
                 if (_Me != null)
                 {
-                    _Me.myTick();
+                    _Me.FlushQueue();
                     // The sleep sits inside the null check, so once Dispose clears _Me while
                     // _isAppRunning is still true, this loop spins without pausing.
                     Thread.Sleep(200);
@@ -398,7 +398,7 @@ namespace Dalmemex
             // stop signal.
             if (_Me != null)
             {
-                _Me.myTick();
+                _Me.FlushQueue();
             }
         }
 
@@ -413,7 +413,7 @@ namespace Dalmemex
             {
                 if (_Me != null)
                 {
-                    _Me.myTick();
+                    _Me.FlushQueue();
                 }
             }
             catch
