@@ -18,14 +18,14 @@ namespace Dalmemex
 		private object       _writeLock = new object();
         
 		
-		Thread _myThread;
-		Thread _myThread2;
+		Thread _pingThread;
+		Thread _readThread;
 		
 		public IrcDebug(string strServer, int iPort, string Channel, string BotName)
 		{
 			_Server  = strServer;
 			_Channel = Channel;
-			string IRCPass = "USER " + BotName + "  0 * :Dalmemex IRC Debug Bot";
+			string IRCUser = "USER " + BotName + "  0 * :Dalmemex IRC Debug Bot";
 			//Sets up a communcations channel to the server
 			_irc    = new TcpClient(strServer, iPort);
 			//Obtains a communications stream for reading.
@@ -35,7 +35,7 @@ namespace Dalmemex
 			//Sets a stream writer to the data stream.
 			_writer = new StreamWriter(_stream);
 			//Sends IRC default processing header information.
-			_writer.WriteLine(IRCPass);
+			_writer.WriteLine(IRCUser);
 			_writer.Flush();
 			//Sends the nickname identifier
 			_writer.WriteLine("NICK " + BotName);
@@ -44,7 +44,7 @@ namespace Dalmemex
 			string inputData;
 			string[] inputs;
 			bool fConnectMade = false;
-			int PingCount = 0;
+			int NickCount = 0;
 			// Blocks the constructor until the server accepts the registration, so the channel is
 			// joined and notices are sent only after that; a closed connection throws instead.
 			while (!fConnectMade)
@@ -69,7 +69,7 @@ namespace Dalmemex
 						{
 							// Reply 433 means the nickname is taken; each retry appends the next
 							// number, so a taken "Bot" becomes "Bot0", then "Bot1".
-							_writer.WriteLine("NICK " + BotName + PingCount++);
+							_writer.WriteLine("NICK " + BotName + NickCount++);
 							_writer.Flush();
 							break;
 						}
@@ -92,27 +92,26 @@ namespace Dalmemex
 			_writer.WriteLine("JOIN " + Channel);
 			_writer.Flush();
 			//Start the ping thread off, used to keep connection alive!
-			_myThread = new Thread(new ThreadStart(SendPing));
-			_myThread.Start();
-			_myThread2 = new Thread(new ThreadStart(RedMSG));
-			_myThread2.Start();
+			_pingThread = new Thread(new ThreadStart(SendPing));
+			_pingThread.Start();
+			_readThread = new Thread(new ThreadStart(ReadMessages));
+			_readThread.Start();
 			// Both threads are foreground threads and keep the process alive, so Dispose is hooked
 			// to application exit to abort them.
 			Application.ApplicationExit += new EventHandler(this.AppExit);
 		}
-		private void RedMSG()
+		private void ReadMessages()
 		{
 			try
 			{
 				string inputData;
 				while ((inputData = _reader.ReadLine()) != null)
 				{
-					string tmp = inputData;
-					if (tmp.StartsWith("PING"))
+					if (inputData.StartsWith("PING"))
 					{
 						lock (_writeLock)
 						{
-							_writer.WriteLine("PONG" + tmp.Substring(4));
+							_writer.WriteLine("PONG" + inputData.Substring(4));
 							_writer.Flush();
 						}
 					}
@@ -173,17 +172,17 @@ namespace Dalmemex
 			Application.ApplicationExit -= new EventHandler(this.AppExit);
 			// Threads are stopped before the streams close, and each field is nulled so later
 			// calls from the finalizer or exit handler skip it.
-			if (_myThread != null)
+			if (_pingThread != null)
 			{
 				//Stop the ping thread
-				_myThread.Abort();	
-				_myThread = null;
+				_pingThread.Abort();	
+				_pingThread = null;
 			}
-			if (_myThread2 != null)
+			if (_readThread != null)
 			{
 				//Stop the reading thread
-				_myThread2.Abort();	
-				_myThread2 = null;
+				_readThread.Abort();	
+				_readThread = null;
 			}
 			if (_writer != null)
 			{
