@@ -312,7 +312,7 @@ namespace Dalmemex
 			this.butSend.Size = new System.Drawing.Size(97, 32);
 			this.butSend.TabIndex = 21;
 			this.butSend.Text = "Senden";
-			this.butSend.Click += new System.EventHandler(this.button1_Click);
+			this.butSend.Click += new System.EventHandler(this.butSend_Click);
 			// 
 			// label1
 			// 
@@ -573,7 +573,7 @@ namespace Dalmemex
 			DisplayTabInfo();
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void butSend_Click(object sender, System.EventArgs e)
 		{
 			try
 			{
@@ -633,7 +633,7 @@ namespace Dalmemex
 					break;
 				// Enter sends the report no matter which control has focus.
 				case (char)Keys.Enter:
-					button1_Click(null,null);
+					butSend_Click(null,null);
 					break;
 				case '1':
                     tabInfo.SelectedTab = tabGeneral;
