@@ -11,9 +11,8 @@ namespace zalroVik.localhost {
         
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://dalmemex.de/webservices/DebugInfo", RequestNamespace="http://dalmemex.de/webservices/", ResponseNamespace="http://dalmemex.de/webservices/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public void DebugInfo(string ProgName, string ProgVersion, string ProgLizenz, string ProgComputer, string ExMessage, string exStackTrace) {
-            // Argument order must match the service's parameter list; the call returns nothing, so
-            // results is ignored.
-            object[] results = this.Invoke("DebugInfo", new object[] {
+            // Argument order must match the service's parameter list; the call returns nothing.
+            this.Invoke("DebugInfo", new object[] {
                         ProgName,
                         ProgVersion,
                         ProgLizenz,
