@@ -130,7 +130,7 @@ namespace Dalmemex
             _MsgQ = Queue.Synchronized(new Queue());
             _Me = new Debug();
 
-            // let FlushQueue end before the exit of the application
+            // let LogThread end before the exit of the application
             Application.ApplicationExit += new EventHandler(Application_ApplicationExit);
             Thread T1 = new Thread(new ThreadStart(LogThread));
             T1.Name = "zalroVik";
